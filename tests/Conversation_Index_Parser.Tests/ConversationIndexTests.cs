@@ -69,4 +69,19 @@ public class ConversationIndexTests
         Assert.Throws<FormatException>(() => new ConversationIndex("AAAAA==="));
         Assert.ThrowsAny<Exception>(() => new ConversationIndex(""));
     }
+
+    [Fact]
+    public void HeaderCheckIgnoresCulture()
+    {
+        CultureInfo OriginalCulture = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("fa-IR");
+            AssertParsed(new ConversationIndex(MakeIndex(HeaderFileTime)));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = OriginalCulture;
+        }
+    }
 }

@@ -79,9 +79,7 @@ namespace RalreRen.Conversation_Index_Parser
             //Parse the first 44 characters of the conversation index
             HeaderDate = DateTime.FromFileTimeUtc(Convert.ToInt64(ConversationIndexString.Substring(0, 12).PadRight(16, '0'), 16));
             // A header earlier than 1980 is treated as a sign that the input is not a real index.
-            // The parse uses the current culture, so the literal is read as month/day in some
-            // cultures and day/month in others.
-            if (HeaderDate < DateTime.Parse("1/1/1980"))
+            if (HeaderDate < new DateTime(1980, 1, 1))
             {
                 throw new Exception("Invalid Conversation Index");
             }
