@@ -140,7 +140,7 @@ namespace RalreRen.Conversation_Index_Parser
 
         private ConversationIndexEncoding DetectEncoding(string ConversationIndexString)
         {
-            ConversationIndexEncoding intReturn = ConversationIndexEncoding.Unknown;
+            ConversationIndexEncoding returnEncoding = ConversationIndexEncoding.Unknown;
 
             //Check for hex values first since they are easier to identify.
             if (ConversationIndexString.Length == 44 || (ConversationIndexString.Length > 44 && (ConversationIndexString.Length - 44) % 10 == 0))
@@ -150,18 +150,18 @@ namespace RalreRen.Conversation_Index_Parser
                 if (Regex.IsMatch(ConversationIndexString, @"\A\b[0-9a-fA-F]+\b\Z")
 )
                 {
-                    intReturn = ConversationIndexEncoding.Hex;
-                    return intReturn;
+                    returnEncoding = ConversationIndexEncoding.Hex;
+                    return returnEncoding;
                 }
             }
 
             //If the data is a multiple of 4 long, we should be good to check for base64 data.
             if (ConversationIndexString.Length % 4 == 0 && Regex.IsMatch(ConversationIndexString, "^[a-zA-Z0-9\\+/]*={0,3}$"))
             {
-                intReturn = ConversationIndexEncoding.Base64;
+                returnEncoding = ConversationIndexEncoding.Base64;
             }
 
-            return intReturn;
+            return returnEncoding;
 
         }
 
