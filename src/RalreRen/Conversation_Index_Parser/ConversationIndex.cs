@@ -143,7 +143,7 @@ namespace RalreRen.Conversation_Index_Parser
             ConversationIndexEncoding returnEncoding = ConversationIndexEncoding.Unknown;
 
             //Check for hex values first since they are easier to identify.
-            if (ConversationIndexString.Length == 44 || (ConversationIndexString.Length > 44 && (ConversationIndexString.Length - 44) % 10 == 0))
+            if (ConversationIndexString.Length >= 44 && (ConversationIndexString.Length - 44) % 10 == 0)
             {
                 // Only hex digits are allowed. An empty string fails this check here, and the
                 // 44-length test has already failed for it.
